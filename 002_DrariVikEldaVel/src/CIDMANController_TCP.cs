@@ -1,0 +1,304 @@
+namespace DrariVik.EldaVel
+{
+    using System;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Threading;
+
+    /// <summary>
+    /// Client link to the CTI server: connects out, registers, and raises each complete "{...}"
+    /// message as an event.
+    /// </summary>
+    public class CIDMANController_TCP : IDisposable
+    {
+        #region Thread Fields
+
+        private Thread _TCPReceive = null;
+        private Socket _Socket = null;
+
+        #endregion
+
+        #region Publish Events
+        public event SocketLogHandler LogEvent;
+        public event ErrorLogHandler ErrorLogEvent;
+        public event MessageThrowHandler MessageThrowEvent;
+        #endregion
+
+        #region Private Fields
+
+        private bool _isThreading = true;
+        private int _TCPPort = -1;
+        private DateTime _lastMessageTime = DateTime.Now;
+
+        #endregion
+
+        #region SyncObject
+
+        /// <summary>
+        /// Guards the constructor and ReConnect so two reconnect attempts do not both start a
+        /// receive thread.
+        /// </summary>
+        public object syncRoot = new object();
+
+        #endregion
+
+        #region Construct
+
+        /// <summary>
+        /// 초기화
+        /// </summary>
+        /// <param name="sTCPReceivePort">TCP 포트 번호</param>
+        public CIDMANController_TCP(string sTCPReceivePort)
+        {
+            lock (syncRoot)
+            {
+
+                if (_Socket == null || !_Socket.Connected)
+                {
+                    _isThreading = true;
+                    if (!string.IsNullOrEmpty(sTCPReceivePort))
+                    {
+                        // A non-numeric port throws here and no thread is started; an empty or
+                        // null port leaves the port at -1.
+                        this._TCPPort = int.Parse(sTCPReceivePort);
+
+                        if (_TCPPort != -1)
+                        {
+                            this._TCPReceive = new Thread(new ThreadStart(TCPReceive));
+                            this._TCPReceive.Start();
+                        }
+                    }
+
+                }
+            }
+        }
+
+        #endregion
+
+        #region Event Publish Method
+
+        private void SocketLogPublish(object sender, SocketLogEventArgs e)
+        {
+            if (this.LogEvent != null) this.LogEvent(sender, e);
+        }
+
+        private void ErrorLogPublish(object sender, ErrorLogEventArgs e)
+        {
+            if (this.ErrorLogEvent != null) this.ErrorLogEvent(sender, e);
+        }
+
+        private void MessageThrowPublish(object sender, MessageThrowArgs e)
+        {
+            if (this.MessageThrowEvent != null) this.MessageThrowEvent(sender, e);
+        }
+
+        #endregion
+
+        #region Thread Method
+
+        /// <summary>
+        /// TCP Data 수신 Thread Method
+        /// </summary>
+        private void TCPReceive()
+        {
+            IPEndPoint ipep;
+            Byte[] receiveBytes;
+            string sInString;
+
+            int bytes;
+            try
+            {
+                // The server address comes from the global settings, and only the port is per
+                // instance.
+                ipep = new IPEndPoint(IPAddress.Parse(PlainCIDGlobalArgs.CTIServerIP), _TCPPort);
+                _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                _Socket.SendTimeout = 5000;
+                _Socket.Connect(ipep);
+
+                receiveBytes = new Byte[1024];
+                sInString = string.Empty;
+
+                //CID접속 요청
+                string strMsg = string.Format("OFFICECRM,{0},{1}", PlainCIDGlobalArgs.CompanyID,PlainCIDGlobalArgs.LineNo);
+                // The first thing sent is the registration line with company ID and line number;
+                // the server is expected to answer only after it.
+                receiveBytes = Encoding.ASCII.GetBytes(strMsg);
+                _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
+                
+                bytes = 0;
+
+                while (_isThreading)
+                {
+                    receiveBytes = new Byte[1024];
+                    // Receive blocks until data arrives; zero bytes means the peer closed the
+                    // link.
+                    bytes = _Socket.Receive(receiveBytes);
+
+                    if (bytes != 0)
+                    {
+                        // The whole 1024-byte buffer is decoded, so the unused tail is NUL
+                        // characters that only the trim below removes.
+                        sInString = Encoding.ASCII.GetString(receiveBytes);
+                        _lastMessageTime = DateTime.Now;
+                        sInString.Replace("\0", "");
+                        // Trimming strips the trailing NULs and line ends, so the brace check sees
+                        // the real last character.
+                        sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
+
+                        // Only a read holding one whole brace-wrapped message is published; a
+                        // message split across reads or two joined in one read is dropped.
+                        if (sInString.StartsWith("{") && sInString.EndsWith("}") )
+                        {
+                            MessageThrowPublish(this, new MessageThrowArgs(sInString));
+
+                            // Log Event Call
+                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sInString));
+                            SocketLogPublish(this, new SocketLogEventArgs(sInString));
+                        }
+                    }
+                    else
+                    {
+                        // A closed peer ends the loop and nulls the socket, which is the state
+                        // ReConnect looks for to start over.
+                        _isThreading = false;
+
+                        if (_Socket != null)
+                        {
+                            if (_Socket.Connected)
+                                _Socket.Shutdown(SocketShutdown.Both);
+
+                            _Socket.Close();
+                            _Socket = null;
+                        }
+                    }
+                    sInString = string.Empty;
+                } //while
+
+            }
+            catch (ThreadAbortException ex) //쓰레드 종료
+            {
+                // Each exit path closes and nulls the socket, so ReConnect can see the link as
+                // down.
+                this._isThreading = false;
+                if (_Socket != null)
+                {
+                    if (_Socket.Connected)
+                        _Socket.Shutdown(SocketShutdown.Both);
+
+                    _Socket.Close();
+                    _Socket = null;
+                }
+            }
+            catch (SocketException nsEx) //쓰레드 종료
+            {
+                this._isThreading = false;
+                if (_Socket != null)
+                {
+                    if (_Socket.Connected)
+                        _Socket.Shutdown(SocketShutdown.Both);
+
+                    _Socket.Close();
+                    _Socket = null;
+                }
+                string sMsg = string.Format("TCP Data Receive 에러, 원인 : {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), nsEx.Message);
+                ErrorLogPublish(this, new ErrorLogEventArgs(sMsg));
+            }
+            catch (Exception ex) //쓰레드 종류
+            {
+                this._isThreading = false;
+                if (_Socket != null)
+                {
+                    if (_Socket.Connected)
+                        _Socket.Shutdown(SocketShutdown.Both);
+
+                    _Socket.Close();
+                    _Socket = null;
+                    
+                }
+                string sMsg = string.Format("[{0}]  [CIDMANController_TCP] TCP Data Receive 에러, 원인 : {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ex.Message);
+                ErrorLogPublish(this, new ErrorLogEventArgs(sMsg));
+            }
+
+        }
+
+        #endregion
+        /// <summary>
+        /// Meant to be called periodically: restarts a dead link, or sends "Echo" if nothing was
+        /// received for more than one minute.
+        /// </summary>
+        public void ReConnect()
+        {
+            byte[] receiveBytes;
+            lock (syncRoot)
+            {
+                // Both conditions are needed: a null socket while the thread is still running
+                // means a connect is under way.
+                if (_Socket == null && !_isThreading)
+                {
+                    if (_TCPPort != -1)
+                    {
+                        this._isThreading = true;
+                        this._TCPReceive = new Thread(new ThreadStart(TCPReceive));
+                        this._TCPReceive.Start();
+                    }
+                }
+                else if (_Socket != null && _Socket.Connected)
+                {
+                    // Checks that the last message is older than one minute, for example last at
+                    // 10:00:00 and now 10:01:05.
+                    if (DateTime.Compare(_lastMessageTime, DateTime.Now.AddMinutes(-1.0)) < 0)
+                    {
+                        try
+                        {
+                            receiveBytes = new Byte[1024];
+                            string strMsg = string.Empty;
+                            receiveBytes = Encoding.ASCII.GetBytes("Echo");
+                            _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
+                            
+
+                        }                        
+                        catch (SocketException ex)
+                        {
+                            // A failed send starts a new receive thread, which replaces the socket
+                            // field with a new connection.
+                            if (this._TCPPort != -1)
+                            {
+                                this._isThreading = true;
+                                this._TCPReceive = new Thread(new ThreadStart(this.TCPReceive));
+                                this._TCPReceive.Start();
+                            }
+                            
+                        }
+                    }
+                }                
+            }
+        }
+        /// <summary>
+        /// Closing the socket first unblocks Receive, and the abort then ends the thread if it is
+        /// still running.
+        /// </summary>
+        public void Dispose()
+        {
+            try
+            {
+                this._isThreading = false;                
+                if (_Socket != null)
+                {
+                    if (_Socket.Connected)
+                        _Socket.Shutdown(SocketShutdown.Both);
+                    _Socket.Close();                    
+                    _Socket = null;
+                }
+
+                if (_TCPReceive != null)
+                    _TCPReceive.Abort();
+            }
+            catch (Exception ex)
+            {
+                string sMsg = string.Format("[{0}]  [CIDMANController_TCP] Dispose 에러, 원인 : {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),ex.Message);
+                ErrorLogPublish(this, new ErrorLogEventArgs(sMsg));
+            }            
+        }
+    }
+}
