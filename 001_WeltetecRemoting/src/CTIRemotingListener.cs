@@ -185,7 +185,7 @@ namespace Weltetec.Remoting
             }
             catch (Exception)
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectUriError, "host와 port를 인식할 수 없습니다."));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ListenerOpenFail, "host와 port를 인식할 수 없습니다."));
                 return;
             }
             this.openThread.Start(uriBuilder.Uri);
@@ -199,11 +199,11 @@ namespace Weltetec.Remoting
             {
                 _remoteListener.ReleaseClient(_remoteEventWrapper);
                 Dispose();
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectReleaseSucceeded, "리모팅 서버에 이벤트 해제, 원격 객체 소멸"));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ListenerClose, "리모팅 서버에 이벤트 해제, 원격 객체 소멸"));
             }
             catch (Exception E)
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectReleaseError, "원인 : " + E.Message));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ListenerCloseFail, "원인 : " + E.Message));
             }
             RemoveChannel();
         }
@@ -258,16 +258,16 @@ namespace Weltetec.Remoting
                 try
                 {
                     ChannelServices.UnregisterChannel(channel);
-                    SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ChannelReleaseSucceeded));
+                    SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.UnRegisterChannel));
                 }
                 catch (Exception E)
                 {
-                    SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ChannelReleaseError, "원인 : " + E.Message));
+                    SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.UnRegisterChannelFail, "원인 : " + E.Message));
                 }
             }
             else
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ChannelReleaseError, "채널이 이미 삭제됬거나 생성되지 않았습니다."));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.UnRegisterChannelFail, "채널이 이미 삭제됬거나 생성되지 않았습니다."));
             }
         }
         /// <summary>
@@ -301,11 +301,11 @@ namespace Weltetec.Remoting
                 dicServer["typeFilterLevel"] = TypeFilterLevel.Low;
                 TcpChannel channel = new TcpChannel(dicServer, sink_client, sink_server);
                 ChannelServices.RegisterChannel(channel, false);
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ChannelCreated));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.RegisterChannel));
             }
             catch (Exception E)
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ChannelCreateError, "원인 : " + E.Message));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.RegisterChannelFail, "원인 : " + E.Message));
                 Dispose();
                 this.OpenThreadKill();
                 return;
@@ -316,11 +316,11 @@ namespace Weltetec.Remoting
                 _remoteEventWrapper = new BroadCastEventWrapper();
                 _remoteEventWrapper.LocalMessageArrived += new MessageArrivedHandler(_remoteEventWrapper_MessageArrived);
                 _remoteListener.RegisterClient(_remoteEventWrapper);
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectCreated, "원격 객체 생성, 리모팅 서버에 이벤트 등록"));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ListenerOpen, "원격 객체 생성, 리모팅 서버에 이벤트 등록"));
             }
             catch (Exception E)
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectUriError, E.Message));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ListenerOpenFail, E.Message));
                 this.RemoveChannel();
                 Dispose();
             }
@@ -344,7 +344,7 @@ namespace Weltetec.Remoting
         {
             switch (message.MessageType)
             {
-                case MessageType.TestMessage:
+                case MessageType.Test:
                     {
                         SafeInvokeTestMessageArrived(sender, message);
                         break;

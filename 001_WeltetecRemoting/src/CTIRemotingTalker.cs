@@ -86,7 +86,7 @@ namespace Weltetec.Remoting
             }
             catch (Exception)
             {
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.ObjectUriError, "host와 port를 인식할 수 없습니다."));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerOpenFail, "host와 port를 인식할 수 없습니다."));
                 return;
             }
             this.talkerThread.Start(uriBuilder.Uri);
@@ -97,7 +97,7 @@ namespace Weltetec.Remoting
         public void Close()
         {
             Dispose();
-            SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerClosed));
+            SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerClose));
         }
         #endregion
 
@@ -152,7 +152,7 @@ namespace Weltetec.Remoting
                 SafeInvokeRemoteState(
                     this,
                     new ClientStateArgs(
-                    ClientStateType.TalkerMessageSendError,
+                    ClientStateType.MessageSendFail,
                     "원인 : " + E.Message
                     ));
             }
@@ -181,13 +181,13 @@ namespace Weltetec.Remoting
             try
             {
                 _remoteServer = (IBroadCaster)Activator.GetObject(typeof(IBroadCaster), uri.AbsoluteUri);
-                _remoteServer.BroadCastMessage(new ClientStateArgs(ClientStateType.TalkerCreated));
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerCreated));
+                _remoteServer.BroadCastMessage(new ClientStateArgs(ClientStateType.TalkerOpen));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerOpen));
             }
             catch (Exception E)
             {
                 Dispose();
-                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerCreateError, E.Message));
+                SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.TalkerOpenFail, E.Message));
             }
             this.TalkerThreadKill();
         }
