@@ -294,11 +294,11 @@ namespace Weltetec.Remoting
             {
                 IClientChannelSinkProvider sink_client = new BinaryClientFormatterSinkProvider();
                 IServerChannelSinkProvider sink_server = new BinaryServerFormatterSinkProvider();
-                (sink_server as BinaryServerFormatterSinkProvider).TypeFilterLevel = TypeFilterLevel.Low;
+                (sink_server as BinaryServerFormatterSinkProvider).TypeFilterLevel = TypeFilterLevel.Full;
                 IDictionary dicServer = new Hashtable();
                 dicServer["port"] = 0;
                 dicServer["name"] = ChannelName;
-                dicServer["typeFilterLevel"] = TypeFilterLevel.Low;
+                dicServer["typeFilterLevel"] = TypeFilterLevel.Full;
                 TcpChannel channel = new TcpChannel(dicServer, sink_client, sink_server);
                 ChannelServices.RegisterChannel(channel, false);
                 SafeInvokeRemoteState(this, new ClientStateArgs(ClientStateType.RegisterChannel));

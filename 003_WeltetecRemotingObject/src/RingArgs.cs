@@ -3,29 +3,26 @@ using System;
 namespace Weltetec.Remoting.Object
 {
     /// <summary>
-    /// Every member throws, so this cannot yet be broadcast or read.
+    /// Ring notice sent by value to clients when a phone rings.
     /// </summary>
     [Serializable]
     public class RingArgs : EventArgs, IRemoteMessage
     {
+        #region private_member
+        private string _message;
+        #endregion
+
         #region IRemoteMessage 멤버
 
         public MessageType MessageType
         {
-            // Reading MessageType, as BroadCaster does first, throws for this type.
-            get { throw new Exception("The method or operation is not implemented."); }
+            get { return MessageType.Ring; }
         }
 
         public string Message
         {
-            get
-            {
-                throw new Exception("The method or operation is not implemented.");
-            }
-            set
-            {
-                throw new Exception("The method or operation is not implemented.");
-            }
+            get { return _message; }
+            set { _message = value; }
         }
 
         #endregion
