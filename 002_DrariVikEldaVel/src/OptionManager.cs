@@ -210,6 +210,10 @@ namespace DrariVik.EldaVel
                 {
                     dType = DialType.KT;
                 }
+                else if (type.Equals(DialType.CTI.ToString()))
+                {
+                    dType = DialType.CTI;
+                }
                 else if (type.Equals(DialType.TeniaSP.ToString()))
                 {
                     dType = DialType.TeniaSP;

@@ -137,8 +137,6 @@ namespace DrariVik.EldaVel
                     sValue = string.Empty;
                 }
 
-                // Only four names are recognised; a stored "CTI" maps to NONE even though DialType
-                // has a CTI member.
                 if (sValue.Equals(DialType.SKT.ToString()))
                 {
                     type = DialType.SKT;
@@ -150,6 +148,10 @@ namespace DrariVik.EldaVel
                 else if (sValue.Equals(DialType.KT.ToString()))
                 {
                     type = DialType.KT;
+                }
+                else if (sValue.Equals(DialType.CTI.ToString()))
+                {
+                    type = DialType.CTI;
                 }
                 else if (sValue.Equals(DialType.TeniaSP.ToString()))
                 {
