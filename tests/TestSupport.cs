@@ -24,6 +24,30 @@ namespace Tests
             return port;
         }
 
+        public static int FreeUdpPort()
+        {
+            using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                return ((IPEndPoint)client.Client.LocalEndPoint).Port;
+            }
+        }
+
+        /// <summary>
+        /// Sends until received holds, for a peer that may not be listening yet.
+        /// </summary>
+        public static bool SendUntil(Action send, Func<bool> received)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                send();
+                if (WaitUntil(received, 200))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public static bool WaitUntil(Func<bool> condition, int milliseconds = 10000)
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -81,6 +105,14 @@ namespace Tests
         public void EndInput()
         {
             _process.StandardInput.Close();
+        }
+
+        /// <summary>
+        /// The exit code, or -1 while it still runs after ten seconds.
+        /// </summary>
+        public int ExitCode()
+        {
+            return _process.WaitForExit(10000) ? _process.ExitCode : -1;
         }
 
         public void Kill()

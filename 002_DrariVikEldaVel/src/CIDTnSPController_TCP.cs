@@ -443,17 +443,20 @@ namespace DrariVik.EldaVel
                 // the abort lands.
                 this._isThreading = false;
 
-                if ((this._Socket != null))
+                // Taken out of the field first, so the receive thread that the close wakes finds
+                // null and leaves the socket alone.
+                System.Net.Sockets.Socket socket = this._Socket;
+                this._Socket = null;
+                if ((socket != null))
                 {
-                    if ((this._Socket.Connected))
+                    if ((socket.Connected))
                     {
                         byte[] aPacket = MakePacket(SPLogoutBody(), TN_CMD_APP_LOGOUT);
-                        _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
-                        this._Socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                        socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
+                        socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
                     }
-                    this._Socket.Blocking = false;
-                    this._Socket.Close();
-                    this._Socket = null;
+                    socket.Blocking = false;
+                    socket.Close();
                 }
 
                 if ((this._TCPReceive != null))
