@@ -326,6 +326,9 @@ namespace Tests
                     link.Send(TeniaPacket("1961", "A123", 1, "", "N^IVR^VIP^CUST01^Name^0101234567"));
                     Assert.True(TestSupport.WaitUntil(() => _messages.Count == 2));
                     Assert.Matches("\"CallID\" : \"\\d{17}123\"", _messages[1]);
+                    link.Send(TeniaPacket("1961", "A12", 1, "", "N^IVR^VIP^CUST01^Name^0101234567"));
+                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 3));
+                    Assert.Matches("\"CallID\" : \"\\d{17}000\",\"SystemNo\" : \"0\",\"PortNo\" : \"00\"", _messages[2]);
 
                     link.Send(TeniaPacket("1951", "A123", 0, "x^y^bad password", ""));
                     Assert.True(TestSupport.WaitUntil(() => _errors.Exists(error => error.Contains("bad password"))));

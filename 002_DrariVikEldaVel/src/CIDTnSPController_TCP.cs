@@ -157,7 +157,7 @@ namespace DrariVik.EldaVel
                                 // number is the third and fourth. For example, "A123" gives sysno
                                 // "1" and portno "23". Shorter line numbers keep the defaults "0"
                                 // and "00".
-                                if (MyPacket.LineNo.Length >= 3)
+                                if (MyPacket.LineNo.Length >= 4)
                                 {
                                     sysno = MyPacket.LineNo.Substring(1, 1);
                                     portno = MyPacket.LineNo.Substring(2, 2);
