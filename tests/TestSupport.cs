@@ -91,9 +91,9 @@ namespace Tests
             }
         }
 
-        public bool WaitFor(string text, int times = 1)
+        public bool WaitFor(string text)
         {
-            return TestSupport.WaitUntil(() => Count(text) >= times);
+            return TestSupport.WaitUntil(() => Count(text) > 0);
         }
 
         public void Send(string line)
@@ -123,7 +123,7 @@ namespace Tests
 
         public void Dispose()
         {
-            if (!_process.HasExited && !_process.WaitForExit(0))
+            if (!_process.HasExited)
             {
                 _process.Kill();
             }
