@@ -43,9 +43,10 @@ namespace CIDMonitor
             DeviceStatusCollection devices = new DeviceStatusCollection();
             foreach (string arg in args)
             {
+                string[] parts = arg.Split(':');
                 DeviceStatus device = new DeviceStatus();
-                device.DeviceID = arg.Split(':')[0];
-                device.PortNo = int.Parse(arg.Split(':')[1]);
+                device.DeviceID = parts[0];
+                device.PortNo = int.Parse(parts[1]);
                 devices.Add(device);
             }
 
