@@ -31,9 +31,9 @@ namespace Tests
             Directory.Delete(_root, true);
         }
 
-        private string LogFile(string folder)
+        private string LogFile(string folder, string date = null)
         {
-            return new DirectoryInfo(Path.Combine(_root, "logs") + folder).FullName + @"\Error_" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+            return new DirectoryInfo(Path.Combine(_root, "logs") + folder).FullName + @"\Error_" + (date ?? DateTime.Now.ToString("yyyy-MM-dd")) + ".txt";
         }
 
         [Fact]
@@ -45,6 +45,11 @@ namespace Tests
             _writer.LogWrite("Err:or", "second\r\n");
 
             Assert.Equal("first\r\nsecond\r\n", File.ReadAllText(LogFile(@"\Log")));
+
+            // The slashes of a short date such as 12/14/2026 stay out of the path.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            _writer.LogWrite("Err:or", "third\r\n");
+            Assert.Equal("third\r\n", File.ReadAllText(LogFile(@"\Log", DateTime.Now.ToString("Mdyyyy"))));
         }
 
         [Fact]

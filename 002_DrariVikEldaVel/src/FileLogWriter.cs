@@ -151,7 +151,7 @@ namespace DrariVik.EldaVel
             //3.자식폴더 하위에 파일을 생성하여 로그파일에 메시지 추가 
             FileInfo logFile = new System.IO.FileInfo(subFolder.FullName + @"\"
                                                         + FileName + "_"
-                                                        + DateTime.Now.ToShortDateString()
+                                                        + GetFixedFileName(DateTime.Now.ToShortDateString())
                                                         + ".txt");
             StreamWriter sw = null;
             try

@@ -378,7 +378,10 @@ namespace DrariVik.EldaVel
             {
                 sb.Append(saKeyValue[i] + "|");
             }
-            sb.Remove(sb.Length - 1, 1);
+            if (sb.Length > 0)
+            {
+                sb.Remove(sb.Length - 1, 1);
+            }
 
             IniOption.SetIniValue("PlainCIDLibrary", sKeyName, sb.ToString(), KeyPath);
         }
