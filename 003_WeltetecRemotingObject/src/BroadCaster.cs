@@ -76,18 +76,20 @@ namespace Weltetec.Remoting.Object
             }
 
             // Null means no client is subscribed, and the message is dropped without a log line.
-            if (MessageArrived != null)
+            // The list is read once, since a failed delivery may remove the last client meanwhile.
+            MessageArrivedHandler clients = MessageArrived;
+            if (clients != null)
             {                
                 // Millisecond timestamp that ties the start, per-client and error log lines of one
                 // broadcast together, e.g. 20240101093005123.
                 string messageID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-                SafeInvokeServerMessageSend(new ServerMessage(string.Format("원격 메세지({0}) 전송 시작", messageID), string.Format("등록된 클라이언트 수 : {0}명, {1}", MessageArrived.GetInvocationList().Length.ToString(), Message.ToString())));
+                SafeInvokeServerMessageSend(new ServerMessage(string.Format("원격 메세지({0}) 전송 시작", messageID), string.Format("등록된 클라이언트 수 : {0}명, {1}", clients.GetInvocationList().Length.ToString(), Message.ToString())));
                 
                 MessageArrivedHandler mh = null;
                 AsyncMessageSendHandler ams = null;
                 // Each subscriber gets its own asynchronous call, so a slow or dead client does
                 // not hold up the rest or the caller.
-                foreach (Delegate d in MessageArrived.GetInvocationList())
+                foreach (Delegate d in clients.GetInvocationList())
                 {
                     mh = d as MessageArrivedHandler;
                   
@@ -135,12 +137,13 @@ namespace Weltetec.Remoting.Object
         /// </summary>
         public void ReleaseAllClient()
         {
-            if (MessageArrived != null)
+            MessageArrivedHandler clients = MessageArrived;
+            if (clients != null)
             {
                 MessageArrivedHandler singleDelegate = null;
                 // GetInvocationList returns a copy, so removing from the event inside the loop is
                 // allowed.
-                foreach (Delegate d in MessageArrived.GetInvocationList())
+                foreach (Delegate d in clients.GetInvocationList())
                 {
                     singleDelegate = d as MessageArrivedHandler;
                     MessageArrived -= singleDelegate;
