@@ -171,6 +171,23 @@ namespace Tests
             {
                 Assert.True(TestSupport.SendUntil(() => SendTcp(port, "\u0001\u00020101234567"), () => _messages.Count > 0));
                 Assert.Matches(@"^PlainCID,0,0,\d{17},CID,0101234567$", _messages[0]);
+
+                // A connection reset before it sends leaves the gate serving the next one, and
+                // each connection is closed once read.
+                using (Socket reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    reset.Connect(IPAddress.Loopback, port);
+                    reset.LingerState = new LingerOption(true, 0);
+                }
+                using (TcpClient device = new TcpClient())
+                {
+                    device.Connect(IPAddress.Loopback, port);
+                    device.ReceiveTimeout = 10000;
+                    device.GetStream().Write(Encoding.ASCII.GetBytes("\u0001\u00020109876543"), 0, 12);
+                    Assert.Equal(0, device.GetStream().Read(new byte[16], 0, 16));
+                }
+                Assert.True(TestSupport.WaitUntil(() => _messages.Count == 2));
+                Assert.EndsWith(",CID,0109876543", _messages[1]);
             }
             finally
             {
@@ -265,6 +282,14 @@ namespace Tests
                     link.Send(Encoding.ASCII.GetBytes("{\"CallerID\":\"0101234567\"}"));
                     Assert.True(TestSupport.WaitUntil(() => _messages.Count > 0));
                     Assert.Equal(new[] { "{\"CallerID\":\"0101234567\"}" }, _messages);
+
+                    // Two messages in one read, the second split across reads.
+                    link.Send(Encoding.ASCII.GetBytes("{\"CallerID\":\"0101112222\"}{\"CallerID\":"));
+                    Thread.Sleep(300);
+                    link.Send(Encoding.ASCII.GetBytes("\"0103334444\"}"));
+                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 3));
+                    Assert.Equal("{\"CallerID\":\"0101112222\"}", _messages[1]);
+                    Assert.Equal("{\"CallerID\":\"0103334444\"}", _messages[2]);
                 }
 
                 Assert.True(TestSupport.WaitUntil(() => { reConnect(); return server.Pending(); }));
@@ -284,11 +309,11 @@ namespace Tests
 
         private static byte[] TeniaPacket(string kind, string lineNo, byte status, string payload, string payload2)
         {
-            byte[] packet = new byte[1024];
+            byte[] packet = new byte[546];
             Encoding.ASCII.GetBytes("TNP").CopyTo(packet, 0);
             Encoding.ASCII.GetBytes(kind).CopyTo(packet, 4);
             Encoding.ASCII.GetBytes("000").CopyTo(packet, 9);
-            Encoding.ASCII.GetBytes("001024").CopyTo(packet, 13);
+            Encoding.ASCII.GetBytes("000546").CopyTo(packet, 13);
             Encoding.ASCII.GetBytes(lineNo).CopyTo(packet, 20);
             packet[28] = status;
             Encoding.ASCII.GetBytes(payload).CopyTo(packet, 32);
@@ -333,6 +358,17 @@ namespace Tests
                     link.Send(TeniaPacket("1951", "A123", 0, "x^y^bad password", ""));
                     Assert.True(TestSupport.WaitUntil(() => _errors.Exists(error => error.Contains("bad password"))));
 
+                    // A frame split across reads, and the next one joined to its tail.
+                    byte[] frames = new byte[2 * 546];
+                    TeniaPacket("1961", "A124", 1, "CONN2^CALL2^data", "N^IVR^VIP^CUST02^Name^0102222333").CopyTo(frames, 0);
+                    TeniaPacket("1961", "A125", 1, "CONN3^CALL3^data", "N^IVR^VIP^CUST03^Name^0103333444").CopyTo(frames, 546);
+                    link.Send(frames, 300, SocketFlags.None);
+                    Thread.Sleep(300);
+                    link.Send(frames, 300, frames.Length - 300, SocketFlags.None);
+                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 5));
+                    Assert.Contains("\"CallID\" : \"CONN2\",\"SystemNo\" : \"1\",\"PortNo\" : \"24\",\"CallerID\" : \"0102222333\"", _messages[3]);
+                    Assert.Contains("\"CallID\" : \"CONN3\",\"SystemNo\" : \"1\",\"PortNo\" : \"25\",\"CallerID\" : \"0103333444\"", _messages[4]);
+
                     Assert.True(controllers[0].MakeCall("0212345678"));
                     byte[] dial = Read(link, 42);
                     Assert.Equal("1903", Text(dial, 4, 4));
@@ -346,6 +382,16 @@ namespace Tests
                 controllers.Clear();
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void TeniaSPWithoutAPortStaysIdleOnReConnectAfterAMinute()
+        {
+            // A link counts as silent after a minute; with no port there is no socket to look at.
+            CIDTnSPController_TCP controller = new CIDTnSPController_TCP("");
+            Thread.Sleep(TimeSpan.FromSeconds(61));
+            controller.ReConnect();
+            Assert.False(controller.MakeCall("0212345678"));
         }
 
         [Fact]

@@ -69,7 +69,22 @@ namespace DrariVik.EldaVel
                 while (_isThreading)
                 {
                     buff = new byte[1024];
-                    int recvSize = _Socket.ReceiveFrom(buff, ref ep);
+                    int recvSize;
+                    // A datagram longer than the buffer or a reset is reported, and the next
+                    // datagram is awaited.
+                    try
+                    {
+                        recvSize = _Socket.ReceiveFrom(buff, ref ep);
+                    }
+                    catch (SocketException se)
+                    {
+                        if (se.SocketErrorCode != SocketError.MessageSize && se.SocketErrorCode != SocketError.ConnectionReset)
+                        {
+                            throw;
+                        }
+                        ErrorLogPublish(this, new ErrorLogEventArgs(string.Format("UDP Data Receive 에러, 원인 : {0}\r\n", se.Message)));
+                        continue;
+                    }
                     string msg = System.Text.Encoding.Default.GetString(buff, 0, recvSize);
 
                     if (msg.Length > 0)
@@ -124,7 +139,9 @@ namespace DrariVik.EldaVel
                 MatchEval(m.Value);
             }
 
-            Regex remove = new Regex("");
+            // The messages just handled leave the buffer; an unfinished one stays for the next
+            // datagram.
+            Regex remove = new Regex("\u0002[^\u0002]+\u0003");
             _buffer = remove.Replace(_buffer, "");
 
             if (sMessage.EndsWith("\u0003") || sMessage.EndsWith("\u0003\r\n"))

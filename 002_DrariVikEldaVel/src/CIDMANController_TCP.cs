@@ -137,25 +137,31 @@ namespace DrariVik.EldaVel
 
                     if (bytes != 0)
                     {
-                        // The whole 1024-byte buffer is decoded, so the unused tail is NUL
-                        // characters that only the trim below removes.
-                        sInString = Encoding.ASCII.GetString(receiveBytes);
+                        // Each read is added to what is left of the last one. The whole 1024-byte
+                        // buffer is decoded, so the unused tail is NUL characters that only the
+                        // trim below removes.
+                        sInString += Encoding.ASCII.GetString(receiveBytes);
                         _lastMessageTime = DateTime.Now;
                         sInString.Replace("\0", "");
                         // Trimming strips the trailing NULs and line ends, so the brace check sees
                         // the real last character.
                         sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
 
-                        // Only a read holding one whole brace-wrapped message is published; a
-                        // message split across reads or two joined in one read is dropped.
-                        if (sInString.StartsWith("{") && sInString.EndsWith("}") )
+                        // Every whole brace-wrapped message at the front is published; an unfinished
+                        // one waits for the next read, and text outside braces is dropped.
+                        int nEnd;
+                        while (sInString.StartsWith("{") && (nEnd = sInString.IndexOf('}')) > 0)
                         {
-                            MessageThrowPublish(this, new MessageThrowArgs(sInString));
+                            string sMessage = sInString.Substring(0, nEnd + 1);
+                            sInString = sInString.Substring(nEnd + 1).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                            MessageThrowPublish(this, new MessageThrowArgs(sMessage));
 
                             // Log Event Call
-                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sInString));
-                            SocketLogPublish(this, new SocketLogEventArgs(sInString));
+                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sMessage));
+                            SocketLogPublish(this, new SocketLogEventArgs(sLog));
                         }
+                        if (!sInString.StartsWith("{"))
+                            sInString = string.Empty;
                     }
                     else
                     {
@@ -172,7 +178,6 @@ namespace DrariVik.EldaVel
                             _Socket = null;
                         }
                     }
-                    sInString = string.Empty;
                 } //while
 
             }
@@ -260,8 +265,10 @@ namespace DrariVik.EldaVel
                         }                        
                         catch (SocketException ex)
                         {
-                            // A failed send starts a new receive thread, which replaces the socket
-                            // field with a new connection.
+                            // A failed probe closes the old link and waits for its receive thread
+                            // to end, then starts a new receive thread on a new connection.
+                            Dispose();
+                            this._TCPReceive.Join();
                             if (this._TCPPort != -1)
                             {
                                 this._isThreading = true;

@@ -91,12 +91,19 @@ namespace DrariVik.EldaVel
 
                 while (_isThreading)
                 {
-                    // Each pass accepts a new connection and reads only once from it; the previous
-                    // socket reference is overwritten.
-                    this._Socket = this._TCPListener.AcceptSocket();
+                    // Each pass accepts a new connection, reads only once from it and closes it. A
+                    // connection that fails is reported, and the next one is accepted.
                     receiveBytes = new Byte[512];
-
-                    bytes = _Socket.Receive(receiveBytes);
+                    try
+                    {
+                        this._Socket = this._TCPListener.AcceptSocket();
+                        bytes = _Socket.Receive(receiveBytes);
+                    }
+                    catch (SocketException nsEx)
+                    {
+                        ErrorLogPublish(this, new ErrorLogEventArgs(string.Format("TCP Data Receive 에러, 원인 : {0}\r\n", nsEx.Message)));
+                        bytes = 0;
+                    }
 
                     // The first two bytes are skipped as a header; Math.Max keeps the count at
                     // zero when one byte or none was read.
@@ -121,6 +128,9 @@ namespace DrariVik.EldaVel
                         // carries only the number.
                         SocketLogPublish(this, new SocketLogEventArgs(sLog));
                     }
+
+                    if (this._Socket != null)
+                        this._Socket.Close();
                 } //while
 
             }
@@ -134,8 +144,10 @@ namespace DrariVik.EldaVel
             }
             catch (SocketException nsEx) //쓰레드 종료
             {
-                // On a socket error the loop has already ended, and the listener is left
-                // unstopped.
+                this._isThreading = false;
+                if (this._TCPListener != null)
+                    this._TCPListener.Stop();
+
                 string sMsg = string.Format("TCP Data Receive 에러, 원인 : {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), nsEx.Message);
                 ErrorLogPublish(this, new ErrorLogEventArgs(sMsg));
             }

@@ -130,23 +130,29 @@ namespace DrariVik.EldaVel
 
                     if (bytes != 0)
                     {
-                        // The full 1024-byte buffer is decoded, so the trailing NULs are removed
-                        // only by the trim below.
-                        sInString = Encoding.ASCII.GetString(receiveBytes);
+                        // Each read is added to what is left of the last one. The full 1024-byte
+                        // buffer is decoded, so the trailing NULs are removed only by the trim
+                        // below.
+                        sInString += Encoding.ASCII.GetString(receiveBytes);
                         _lastMessageTime = DateTime.Now;
                         sInString.Replace("\0", "");
                         sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
 
-                        // Only a read holding exactly one brace-wrapped message is published;
-                        // split or joined messages are dropped.
-                        if (sInString.StartsWith("{") && sInString.EndsWith("}") )
+                        // Every whole brace-wrapped message at the front is published; an unfinished
+                        // one waits for the next read, and text outside braces is dropped.
+                        int nEnd;
+                        while (sInString.StartsWith("{") && (nEnd = sInString.IndexOf('}')) > 0)
                         {
-                            MessageThrowPublish(this, new MessageThrowArgs(sInString));
+                            string sMessage = sInString.Substring(0, nEnd + 1);
+                            sInString = sInString.Substring(nEnd + 1).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                            MessageThrowPublish(this, new MessageThrowArgs(sMessage));
 
                             // Log Event Call
-                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sInString));
-                            SocketLogPublish(this, new SocketLogEventArgs(sInString));
+                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sMessage));
+                            SocketLogPublish(this, new SocketLogEventArgs(sLog));
                         }
+                        if (!sInString.StartsWith("{"))
+                            sInString = string.Empty;
                     }
                     else
                     {
@@ -162,7 +168,6 @@ namespace DrariVik.EldaVel
                             _Socket = null;
                         }
                     }
-                    sInString = string.Empty;
                 } //while
 
             }
@@ -251,8 +256,10 @@ namespace DrariVik.EldaVel
                         }                        
                         catch (SocketException ex)
                         {
-                            // A failed probe starts a new receive thread, which replaces the
-                            // socket field with a new connection.
+                            // A failed probe closes the old link and waits for its receive thread
+                            // to end, then starts a new receive thread on a new connection.
+                            Dispose();
+                            this._TCPReceive.Join();
                             if (this._TCPPort != -1)
                             {
                                 this._isThreading = true;

@@ -121,9 +121,21 @@ namespace DrariVik.EldaVel
                 {
                     rawData = new Byte[1024];
                     // Blocks until a datagram arrives, so clearing _isThreading alone does not end
-                    // the loop; Dispose closes the socket or aborts the thread. Datagrams longer
-                    // than 1024 bytes raise a SocketException, which ends the loop.
-                    nSize = _Socket.ReceiveFrom(rawData, ref remoteEndPoint);
+                    // the loop; Dispose closes the socket or aborts the thread. A datagram longer
+                    // than 1024 bytes or a reset is reported, and the next datagram is awaited.
+                    try
+                    {
+                        nSize = _Socket.ReceiveFrom(rawData, ref remoteEndPoint);
+                    }
+                    catch (SocketException se)
+                    {
+                        if (se.SocketErrorCode != SocketError.MessageSize && se.SocketErrorCode != SocketError.ConnectionReset)
+                        {
+                            throw;
+                        }
+                        ErrorLogPublish(this, new ErrorLogEventArgs(string.Format("UDP Data Receive 에러, 원인 : {0}\r\n", se.Message)));
+                        continue;
+                    }
                     // Decoded with the machine's ANSI code page, so sender and receiver must agree
                     // on it.
                     sMsg = Encoding.Default.GetString(rawData, 0, nSize);

@@ -133,9 +133,21 @@ namespace DrariVik.EldaVel
                 while (this._isThreading)
                 {
                     bytePacket = new byte[1024];
-                    // Receive blocks until data arrives or the link fails. Each 1024-byte read is
-                    // treated as one whole packet.
-                    RecvByteLen = this._Socket.Receive(bytePacket);
+                    // Receive blocks until data arrives or the link fails. Reads go on until one
+                    // whole frame is in: the 20-byte header first, then the rest of the total size
+                    // that the header gives at bytes 13-18.
+                    int FrameSize = 20;
+                    RecvByteLen = 0;
+                    do
+                    {
+                        int ReadLen = this._Socket.Receive(bytePacket, RecvByteLen, FrameSize - RecvByteLen, System.Net.Sockets.SocketFlags.None);
+                        RecvByteLen = (ReadLen == 0) ? 0 : RecvByteLen + ReadLen;
+                        if (RecvByteLen == 20)
+                        {
+                            FrameSize = Int32.Parse(System.Text.Encoding.Default.GetString(bytePacket, 13, 6));
+                        }
+                    }
+                    while (RecvByteLen != 0 && RecvByteLen < FrameSize);
 
                     // A zero-byte read means the server closed the connection. The loop stops and
                     // the socket is released, which lets ReConnect start over.
@@ -189,7 +201,7 @@ namespace DrariVik.EldaVel
 
                                 this.MessageThrowPublish(this, new MessageThrowArgs(json));
                                 string log = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(json));
-                                this.SocketLogPublish(this, new SocketLogEventArgs(json));
+                                this.SocketLogPublish(this, new SocketLogEventArgs(log));
                             }
                             else if (MyPacket.PacketKind.Equals(TN_EVT_APP_LOGIN) && MyPacket.PacketResult == false)
                             {
@@ -398,12 +410,25 @@ namespace DrariVik.EldaVel
 
         public bool MakeCall(string phoneNumber)
         {
-            // The call is refused unless the receive loop is running on a live socket.
-            if (this._Socket == null) return false;
+            // The call is refused unless the receive loop is running on a live socket. The socket
+            // is read once, since the receive thread may close and clear the field meanwhile.
+            System.Net.Sockets.Socket socket = this._Socket;
+            if (socket == null) return false;
             if (_isThreading == false) return false;
 
             byte[] aPacket = MakePacket(SPClickToDialBody(phoneNumber), TN_CMD_APP_MAKECALL);
-            _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
+            try
+            {
+                socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
 
             return true;
         }
@@ -423,9 +448,12 @@ namespace DrariVik.EldaVel
                         this._TCPReceive.Start();
                     }
                 }
-                else if (DateTime.Compare(_lastMessageTime, DateTime.Now.AddMinutes(-1)) < 0 && !_Socket.Connected)
+                else if (DateTime.Compare(_lastMessageTime, DateTime.Now.AddMinutes(-1)) < 0 && _Socket != null && !_Socket.Connected)
                 {
+                    // The old receive thread must have ended before the new one takes the socket
+                    // field, or its cleanup would close the new socket.
                     Dispose();
+                    this._TCPReceive.Join();
                     // Dispose set this flag to false, so it must be turned back on or the new loop
                     // would exit at once.
                     this._isThreading = true;
