@@ -18,9 +18,20 @@ namespace Tests
         private readonly List<string> _logs = new List<string>();
         private readonly List<string> _errors = new List<string>();
 
-        private void OnMessage(object sender, MessageThrowArgs e) { lock (_messages) _messages.Add(e.Message); }
-        private void OnLog(object sender, SocketLogEventArgs e) { lock (_logs) _logs.Add(e.Message); }
-        private void OnError(object sender, ErrorLogEventArgs e) { lock (_errors) _errors.Add(e.Message); }
+        private readonly object _sync = new object();
+
+        private void OnMessage(object sender, MessageThrowArgs e) { lock (_sync) _messages.Add(e.Message); }
+        private void OnLog(object sender, SocketLogEventArgs e) { lock (_sync) _logs.Add(e.Message); }
+        private void OnError(object sender, ErrorLogEventArgs e) { lock (_sync) _errors.Add(e.Message); }
+
+        /// <summary>
+        /// A condition on the lists, read under the lock that the controllers' threads add under:
+        /// List.Add counts an item before it stores it.
+        /// </summary>
+        private Func<bool> Locked(Func<bool> condition)
+        {
+            return () => { lock (_sync) return condition(); };
+        }
 
         private static void SendUdp(int port, string text)
         {
@@ -130,17 +141,17 @@ namespace Tests
             List<CallerIDArgs> calls = new List<CallerIDArgs>();
             CIDLanControllerCollection controllers = new CIDLanControllerCollection();
             controllers.Add(new CIDLanController(devices, port.ToString()));
-            controllers[0].CallerIDEvent += (sender, e) => { lock (calls) calls.Add(e); };
+            controllers[0].CallerIDEvent += (sender, e) => { lock (_sync) calls.Add(e); };
             controllers[0].LogEvent += OnLog;
             try
             {
-                Assert.True(TestSupport.SendUntil(() => SendUdp(port, "\u0002P{101}C{0101234567}\u0003"), () => calls.Count > 0));
+                Assert.True(TestSupport.SendUntil(() => SendUdp(port, "\u0002P{101}C{0101234567}\u0003"), Locked(() => calls.Count > 0)));
                 Assert.Equal("101", calls[0].DeviceID);
                 Assert.Equal("0101234567", calls[0].CallerID);
                 Assert.Equal(3, calls[0].PortNo);
 
                 SendUdp(port, "\u0002P{999}C{0109999999}\u0003");
-                Assert.True(TestSupport.WaitUntil(() => _logs.Exists(log => log.Contains("P{999}"))));
+                Assert.True(TestSupport.WaitUntil(Locked(() => _logs.Exists(log => log.Contains("P{999}")))));
                 Assert.DoesNotContain(calls, call => call.DeviceID == "999");
             }
             finally
@@ -154,7 +165,7 @@ namespace Tests
             {
                 CIDLanController badPort = new CIDLanController(devices, "port");
                 badPort.ErrorLogEvent += OnError;
-                TestSupport.WaitUntil(() => _errors.Count > 0, 2000);
+                TestSupport.WaitUntil(Locked(() => _errors.Count > 0), 2000);
                 badPort.Dispose();
             }
             Assert.NotEmpty(_errors);
@@ -169,7 +180,7 @@ namespace Tests
             controllers[0].MessageThrowEvent += OnMessage;
             try
             {
-                Assert.True(TestSupport.SendUntil(() => SendTcp(port, "\u0001\u00020101234567"), () => _messages.Count > 0));
+                Assert.True(TestSupport.SendUntil(() => SendTcp(port, "\u0001\u00020101234567"), Locked(() => _messages.Count > 0)));
                 Assert.Matches(@"^PlainCID,0,0,\d{17},CID,0101234567$", _messages[0]);
 
                 // A connection reset before it sends leaves the gate serving the next one, and
@@ -186,7 +197,7 @@ namespace Tests
                     device.GetStream().Write(Encoding.ASCII.GetBytes("\u0001\u00020109876543"), 0, 12);
                     Assert.Equal(0, device.GetStream().Read(new byte[16], 0, 16));
                 }
-                Assert.True(TestSupport.WaitUntil(() => _messages.Count == 2));
+                Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 2)));
                 Assert.EndsWith(",CID,0109876543", _messages[1]);
             }
             finally
@@ -206,7 +217,7 @@ namespace Tests
                 controllers[0].MessageThrowEvent += OnMessage;
                 try
                 {
-                    Assert.True(TestSupport.SendUntil(() => SendUdp(port + 1, "{\"CallerID\":\"0101234567\"}"), () => _messages.Count > 0));
+                    Assert.True(TestSupport.SendUntil(() => SendUdp(port + 1, "{\"CallerID\":\"0101234567\"}"), Locked(() => _messages.Count > 0)));
                     Assert.Equal("{\"CallerID\":\"0101234567\"}", _messages[0]);
                 }
                 finally
@@ -232,8 +243,8 @@ namespace Tests
             CIDSKTControllerCollection skt = new CIDSKTControllerCollection();
             skt.Add(new CIDSKTController(sktPort.ToString()));
             // Listening before Clear, so that Clear has a port to free.
-            Assert.True(TestSupport.SendUntil(() => SendUdp(lanPort, "ping"), () => _logs.Count > 0));
-            Assert.True(TestSupport.SendUntil(() => SendUdp(udpPort, "ping"), () => _messages.Count > 0));
+            Assert.True(TestSupport.SendUntil(() => SendUdp(lanPort, "ping"), Locked(() => _logs.Count > 0)));
+            Assert.True(TestSupport.SendUntil(() => SendUdp(udpPort, "ping"), Locked(() => _messages.Count > 0)));
             Assert.True(TestSupport.WaitUntil(() => SendTcp(sktPort, "")));
             Assert.False(CanBind(SocketType.Dgram, ProtocolType.Udp, lanPort));
 
@@ -280,14 +291,14 @@ namespace Tests
                     link.Send(Encoding.ASCII.GetBytes("not in braces"));
                     Thread.Sleep(300);
                     link.Send(Encoding.ASCII.GetBytes("{\"CallerID\":\"0101234567\"}"));
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count > 0));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count > 0)));
                     Assert.Equal(new[] { "{\"CallerID\":\"0101234567\"}" }, _messages);
 
                     // Two messages in one read, the second split across reads.
                     link.Send(Encoding.ASCII.GetBytes("{\"CallerID\":\"0101112222\"}{\"CallerID\":"));
                     Thread.Sleep(300);
                     link.Send(Encoding.ASCII.GetBytes("\"0103334444\"}"));
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 3));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 3)));
                     Assert.Equal("{\"CallerID\":\"0101112222\"}", _messages[1]);
                     Assert.Equal("{\"CallerID\":\"0103334444\"}", _messages[2]);
                 }
@@ -342,21 +353,21 @@ namespace Tests
                     Assert.Equal("pw", Text(login, 37, 12));
 
                     link.Send(TeniaPacket("1961", "A123", 1, "CONN1^CALL1^data", "N^IVR^VIP^CUST01^Name^0101234567"));
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 1));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 1)));
                     Assert.Contains("\"CallID\" : \"CONN1\"", _messages[0]);
                     Assert.Contains("\"SystemNo\" : \"1\"", _messages[0]);
                     Assert.Contains("\"PortNo\" : \"23\"", _messages[0]);
                     Assert.Contains("\"CallerID\" : \"0101234567\"", _messages[0]);
                     Assert.Contains("\"ToNo\" : \"A123\"", _messages[0]);
                     link.Send(TeniaPacket("1961", "A123", 1, "", "N^IVR^VIP^CUST01^Name^0101234567"));
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 2));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 2)));
                     Assert.Matches("\"CallID\" : \"\\d{17}123\"", _messages[1]);
                     link.Send(TeniaPacket("1961", "A12", 1, "", "N^IVR^VIP^CUST01^Name^0101234567"));
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 3));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 3)));
                     Assert.Matches("\"CallID\" : \"\\d{17}000\",\"SystemNo\" : \"0\",\"PortNo\" : \"00\"", _messages[2]);
 
                     link.Send(TeniaPacket("1951", "A123", 0, "x^y^bad password", ""));
-                    Assert.True(TestSupport.WaitUntil(() => _errors.Exists(error => error.Contains("bad password"))));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _errors.Exists(error => error.Contains("bad password")))));
 
                     // A frame split across reads, and the next one joined to its tail.
                     byte[] frames = new byte[2 * 546];
@@ -365,7 +376,7 @@ namespace Tests
                     link.Send(frames, 300, SocketFlags.None);
                     Thread.Sleep(300);
                     link.Send(frames, 300, frames.Length - 300, SocketFlags.None);
-                    Assert.True(TestSupport.WaitUntil(() => _messages.Count == 5));
+                    Assert.True(TestSupport.WaitUntil(Locked(() => _messages.Count == 5)));
                     Assert.Contains("\"CallID\" : \"CONN2\",\"SystemNo\" : \"1\",\"PortNo\" : \"24\",\"CallerID\" : \"0102222333\"", _messages[3]);
                     Assert.Contains("\"CallID\" : \"CONN3\",\"SystemNo\" : \"1\",\"PortNo\" : \"25\",\"CallerID\" : \"0103333444\"", _messages[4]);
 
