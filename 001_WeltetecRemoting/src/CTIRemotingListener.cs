@@ -176,6 +176,12 @@ namespace Weltetec.Remoting
         /// <param name="port">리모팅 서버가 구동중인 Port</param>
         public void Open(string host, int port)
         {
+            // An open listener is closed first, so that its channel and its registration at the
+            // server are released before the new open registers them again.
+            if (IsOpen == OpenState.Open)
+            {
+                Close();
+            }
             OpenThreadKill();
             this.openThread = new Thread(new ParameterizedThreadStart(GetOpenObject));
             UriBuilder uriBuilder = null;
