@@ -143,8 +143,8 @@ namespace DrariVik.EldaVel
                         sInString += Encoding.ASCII.GetString(receiveBytes);
                         _lastMessageTime = DateTime.Now;
                         sInString.Replace("\0", "");
-                        // Trimming strips the trailing NULs and line ends, so the brace check sees
-                        // the real last character.
+                        // Trimming strips the trailing NULs and line ends, so only real text is kept
+                        // for the next read.
                         sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
 
                         // Every whole brace-wrapped message at the front is published; an unfinished
