@@ -1,6 +1,7 @@
 /*
- * Stand-in for kernel32.dll under Mono, which has none: the two INI calls IniOption (002) makes,
- * GetPrivateProfileString and WritePrivateProfileString, with the Win32 meaning it relies on.
+ * Stand-in for kernel32.dll under Mono, which has none: the two INI calls IniOption
+ * (DrariVik.EldaVel) makes, GetPrivateProfileString and WritePrivateProfileString, with the
+ * Win32 meaning it relies on.
  * Sections and keys match whatever their case; a backslash in the path counts as '/', so
  * ".\option.ini" is option.ini in the current directory. kernel32.targets builds it into
  * libkernel32.so, and DrariVikEldaVel.dll.config maps kernel32.dll to that.
