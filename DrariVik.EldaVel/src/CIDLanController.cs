@@ -65,7 +65,7 @@ namespace DrariVik.EldaVel
                 _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 _Socket.Bind(ipep);
 
-                EndPoint ep = (EndPoint)ipep;
+                EndPoint ep = ipep;
                 while (_isThreading)
                 {
                     buff = new byte[1024];
@@ -85,14 +85,14 @@ namespace DrariVik.EldaVel
                         ErrorLogPublish(this, new ErrorLogEventArgs(string.Format("UDP Data Receive 에러, 원인 : {0}\r\n", se.Message)));
                         continue;
                     }
-                    string msg = System.Text.Encoding.Default.GetString(buff, 0, recvSize);
+                    string msg = Encoding.Default.GetString(buff, 0, recvSize);
 
                     if (msg.Length > 0)
                     {
-                        AppendMessage(System.Convert.ToString(msg));
+                        AppendMessage(msg);
 
                         string data
-                            = string.Format("[LAN:{0}]  {1}\r\n", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), System.Convert.ToString(msg));
+                            = string.Format("[LAN:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), msg);
                         SocketLogPublish(this, new SocketLogEventArgs(data));
                     }
                 }
@@ -105,7 +105,7 @@ namespace DrariVik.EldaVel
             catch (SocketException se)
             {
                 string log = string.Format("UDP Data Receive 에러, 원인 : {1}\r\n",
-                                      System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                                      DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                                       se.Message);
 
                 ErrorLogPublish(this, new ErrorLogEventArgs(log));
@@ -120,7 +120,7 @@ namespace DrariVik.EldaVel
                 _buffer = string.Empty;
 
                 string log = string.Format("[{0}]  [CIDLanController] UDP Data Receive 에러, 원인 : {1}\r\n",
-                      System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                      DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                       e.Message);
 
                 ErrorLogPublish(this, new ErrorLogEventArgs(log));
@@ -183,7 +183,7 @@ namespace DrariVik.EldaVel
             catch (Exception e)
             {
                 string log = string.Format("[{0}]  [CIDLanController] Dispose 에러, 원인 : {1}\r\n",
-                      System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                      DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                       e.Message);
 
                 ErrorLogPublish(this, new ErrorLogEventArgs(log));

@@ -116,7 +116,6 @@ namespace DrariVik.EldaVel
                 _Socket.SendTimeout = 5000;
                 _Socket.Connect(ipep);
 
-                receiveBytes = new Byte[1024];
                 sInString = string.Empty;
 
                 //CID접속 요청
@@ -125,8 +124,6 @@ namespace DrariVik.EldaVel
                 // the server is expected to answer only after it.
                 receiveBytes = Encoding.ASCII.GetBytes(strMsg);
                 _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
-                
-                bytes = 0;
 
                 while (_isThreading)
                 {
@@ -142,7 +139,6 @@ namespace DrariVik.EldaVel
                         // trim below removes.
                         sInString += Encoding.ASCII.GetString(receiveBytes);
                         _lastMessageTime = DateTime.Now;
-                        sInString.Replace("\0", "");
                         // Trimming strips the trailing NULs and line ends, so only real text is kept
                         // for the next read.
                         sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
@@ -157,7 +153,7 @@ namespace DrariVik.EldaVel
                             MessageThrowPublish(this, new MessageThrowArgs(sMessage));
 
                             // Log Event Call
-                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sMessage));
+                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), sMessage);
                             SocketLogPublish(this, new SocketLogEventArgs(sLog));
                         }
                         if (!sInString.StartsWith("{"))
@@ -181,7 +177,7 @@ namespace DrariVik.EldaVel
                 } //while
 
             }
-            catch (ThreadAbortException ex) //쓰레드 종료
+            catch (ThreadAbortException) //쓰레드 종료
             {
                 // Each exit path closes and nulls the socket, so ReConnect can see the link as
                 // down.
@@ -256,14 +252,12 @@ namespace DrariVik.EldaVel
                     {
                         try
                         {
-                            receiveBytes = new Byte[1024];
-                            string strMsg = string.Empty;
                             receiveBytes = Encoding.ASCII.GetBytes("Echo");
                             _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
                             
 
                         }                        
-                        catch (SocketException ex)
+                        catch (SocketException)
                         {
                             // A failed probe closes the old link and waits for its receive thread
                             // to end, then starts a new receive thread on a new connection.

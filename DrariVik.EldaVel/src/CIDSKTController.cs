@@ -1,7 +1,6 @@
 namespace DrariVik.EldaVel
 {
     using System;
-    using System.Diagnostics;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -85,7 +84,6 @@ namespace DrariVik.EldaVel
             try
             {
                 this._TCPListener = new TcpListener(IPAddress.Any, Int32.Parse(sPort.ToString()));
-                receiveBytes = new Byte[1024];
                 // Up to five pending connections can wait while one is being read.
                 this._TCPListener.Start(5);
 
@@ -123,7 +121,7 @@ namespace DrariVik.EldaVel
                         MessageThrowPublish(this, new MessageThrowArgs(sDPCallerID));
 
                         // Debug Mesage
-                        string sLog = string.Format("[SKT:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sInString));
+                        string sLog = string.Format("[SKT:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), sInString);
                         // The log carries the full received text, header included, while the event
                         // carries only the number.
                         SocketLogPublish(this, new SocketLogEventArgs(sLog));
@@ -134,7 +132,7 @@ namespace DrariVik.EldaVel
                 } //while
 
             }
-            catch (ThreadAbortException ex) //쓰레드 종료
+            catch (ThreadAbortException) //쓰레드 종료
             {
                 if (this._Socket != null)
                     this._Socket.Close();

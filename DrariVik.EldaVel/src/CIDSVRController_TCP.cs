@@ -114,13 +114,11 @@ namespace DrariVik.EldaVel
                 _Socket.SendTimeout = 5000;
                 _Socket.Connect(ipep);
 
-                receiveBytes = new Byte[1024];
                 sInString = string.Empty;
 
                 // Registers with a fixed prefix and the company ID before any messages are read.
                 receiveBytes = Encoding.ASCII.GetBytes("weltetec," + PlainCIDGlobalArgs.CompanyID);
                 _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
-                bytes = 0;
 
                 while (_isThreading)
                 {
@@ -135,7 +133,6 @@ namespace DrariVik.EldaVel
                         // below.
                         sInString += Encoding.ASCII.GetString(receiveBytes);
                         _lastMessageTime = DateTime.Now;
-                        sInString.Replace("\0", "");
                         sInString = sInString.Trim(new char[] { '\t', '\r', '\n', '\0' });
 
                         // Every whole brace-wrapped message at the front is published; an unfinished
@@ -148,7 +145,7 @@ namespace DrariVik.EldaVel
                             MessageThrowPublish(this, new MessageThrowArgs(sMessage));
 
                             // Log Event Call
-                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sMessage));
+                            string sLog = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), sMessage);
                             SocketLogPublish(this, new SocketLogEventArgs(sLog));
                         }
                         if (!sInString.StartsWith("{"))
@@ -171,7 +168,7 @@ namespace DrariVik.EldaVel
                 } //while
 
             }
-            catch (ThreadAbortException ex) //쓰레드 종료
+            catch (ThreadAbortException) //쓰레드 종료
             {
                 // Every exit path closes and nulls the socket, which ReConnect treats as a dead
                 // link.
@@ -247,14 +244,12 @@ namespace DrariVik.EldaVel
                     {
                         try
                         {
-                            receiveBytes = new Byte[1024];
-                            string strMsg = string.Empty;
                             receiveBytes = Encoding.ASCII.GetBytes("Echo");
                             _Socket.Send(receiveBytes, receiveBytes.Length, SocketFlags.None);
                             
 
                         }                        
-                        catch (SocketException ex)
+                        catch (SocketException)
                         {
                             // A failed probe closes the old link and waits for its receive thread
                             // to end, then starts a new receive thread on a new connection.

@@ -81,7 +81,7 @@ namespace DrariVik.EldaVel
         private void UDPReceive(object sPort)
         {
             IPEndPoint localEndPoint;
-            Byte[] rawData = new Byte[1024];
+            Byte[] rawData;
             EndPoint remoteEndPoint;
             int nSize;
             string sMsg, sLog, sErrorMsg;
@@ -91,7 +91,6 @@ namespace DrariVik.EldaVel
                 // Parsing happens on the worker thread, so a bad port string surfaces as an
                 // ErrorLogEvent, not as a constructor exception.
                 localEndPoint = new IPEndPoint(IPAddress.Any, Int32.Parse(sPort.ToString()));
-                rawData = new Byte[1024];
 
                 _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 try
@@ -145,19 +144,19 @@ namespace DrariVik.EldaVel
                         //수신된 메시지 처리
                         MessageThrowPublish(this, new MessageThrowArgs(sMsg));
 
-                        sLog = string.Format("[SVR:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(sMsg));
+                        sLog = string.Format("[SVR:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), sMsg);
                         SocketLogPublish(this, new SocketLogEventArgs(sLog));
                     }
                 }
             }
-            catch (System.Threading.ThreadAbortException)
+            catch (ThreadAbortException)
             {
                 if (_Socket != null)
                 {
                     _Socket.Close();
                 }
             }
-            catch (System.Net.Sockets.SocketException se)
+            catch (SocketException se)
             {
                 // The timestamp argument is passed but not referenced by the format.
                 sErrorMsg = string.Format("UDP Data Receive 에러, 원인 : {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), se.Message);

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.IO;
@@ -31,8 +33,8 @@ namespace DrariVik.EldaVel
 
         #region Field
 
-        private System.Threading.Thread _TCPReceive = null;
-        private System.Net.Sockets.Socket _Socket = null;
+        private Thread _TCPReceive = null;
+        private Socket _Socket = null;
 
         private bool _isThreading = true;
         private int _TCPPort = -1;
@@ -76,7 +78,7 @@ namespace DrariVik.EldaVel
                         {
                             // The connect, login and receive loop all run on this background
                             // thread, so the constructor does not block.
-                            this._TCPReceive = new System.Threading.Thread(new System.Threading.ThreadStart(TCPReceive));
+                            this._TCPReceive = new Thread(new ThreadStart(TCPReceive));
                             this._TCPReceive.Start();
                         }
                     }
@@ -106,7 +108,7 @@ namespace DrariVik.EldaVel
 
         private void MessageThrowPublish(object sender, MessageThrowArgs e)
         {
-            if ((MessageThrowEvent != null))
+            if (MessageThrowEvent != null)
             {
                 MessageThrowEvent(sender, e);
             }
@@ -116,9 +118,9 @@ namespace DrariVik.EldaVel
         {
             try
             {
-                System.Net.IPEndPoint endPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(PlainCIDGlobalArgs.CTIServerIP), this._TCPPort);
+                IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(PlainCIDGlobalArgs.CTIServerIP), this._TCPPort);
 
-                this._Socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                this._Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 this._Socket.SendTimeout = 5000;
                 this._Socket.Connect(endPoint);
 
@@ -127,7 +129,7 @@ namespace DrariVik.EldaVel
                 // Login is sent right after connecting. A login failure comes back later as a 1951
                 // event with a false result.
                 byte[] aPacket = MakePacket(SPLoginBody(), TN_CMD_APP_LOGIN);
-                _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
+                _Socket.Send(aPacket, aPacket.Length, SocketFlags.None);
                 int RecvByteLen = 0;
 
                 while (this._isThreading)
@@ -140,11 +142,11 @@ namespace DrariVik.EldaVel
                     RecvByteLen = 0;
                     do
                     {
-                        int ReadLen = this._Socket.Receive(bytePacket, RecvByteLen, FrameSize - RecvByteLen, System.Net.Sockets.SocketFlags.None);
+                        int ReadLen = this._Socket.Receive(bytePacket, RecvByteLen, FrameSize - RecvByteLen, SocketFlags.None);
                         RecvByteLen = (ReadLen == 0) ? 0 : RecvByteLen + ReadLen;
                         if (RecvByteLen == 20)
                         {
-                            FrameSize = Int32.Parse(System.Text.Encoding.Default.GetString(bytePacket, 13, 6));
+                            FrameSize = Int32.Parse(Encoding.Default.GetString(bytePacket, 13, 6));
                         }
                     }
                     while (RecvByteLen != 0 && RecvByteLen < FrameSize);
@@ -155,7 +157,7 @@ namespace DrariVik.EldaVel
                     {
                         // This timestamp lets ReConnect detect a link that has been silent for
                         // over a minute.
-                        this._lastMessageTime = System.DateTime.Now;
+                        this._lastMessageTime = DateTime.Now;
                         PacketData MyPacket = new PacketData();
                         MyPacket.AnalysisPacket(bytePacket);
                         if (MyPacket.PacketType.Equals("TNP"))
@@ -180,7 +182,7 @@ namespace DrariVik.EldaVel
                                     // With no ConnectionID from the server, a call id is made from
                                     // a 17-digit timestamp (yyyyMMddHHmmssfff) followed by sysno
                                     // and portno, 20 characters in all.
-                                    caid = System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + sysno + portno;
+                                    caid = DateTime.Now.ToString("yyyyMMddHHmmssfff") + sysno + portno;
                                 }
                                 else
                                 {
@@ -200,7 +202,7 @@ namespace DrariVik.EldaVel
                                     "\"AliasName\" : " + "\"" + "" + "\"" + "}";
 
                                 this.MessageThrowPublish(this, new MessageThrowArgs(json));
-                                string log = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), Convert.ToString(json));
+                                string log = string.Format("[TCP:{0}]  {1}\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), json);
                                 this.SocketLogPublish(this, new SocketLogEventArgs(log));
                             }
                             else if (MyPacket.PacketKind.Equals(TN_EVT_APP_LOGIN) && MyPacket.PacketResult == false)
@@ -216,11 +218,11 @@ namespace DrariVik.EldaVel
                     {
                         this._isThreading = false;
 
-                        if ((this._Socket != null))
+                        if (this._Socket != null)
                         {
-                            if ((this._Socket.Connected))
+                            if (this._Socket.Connected)
                             {
-                                this._Socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                                this._Socket.Shutdown(SocketShutdown.Both);
                             }
                             this._Socket.Blocking = false;
                             this._Socket.Close();
@@ -234,13 +236,13 @@ namespace DrariVik.EldaVel
             {
                 this._isThreading = false;
 
-                if ((this._Socket != null))
+                if (this._Socket != null)
                 {
-                    if ((this._Socket.Connected))
+                    if (this._Socket.Connected)
                     {
                         byte[] aPacket = MakePacket(SPLogoutBody(), TN_CMD_APP_LOGOUT);
-                        _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
-                        this._Socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                        _Socket.Send(aPacket, aPacket.Length, SocketFlags.None);
+                        this._Socket.Shutdown(SocketShutdown.Both);
                     }
 
                     this._Socket.Blocking = false;
@@ -248,17 +250,17 @@ namespace DrariVik.EldaVel
                     this._Socket = null;
                 }
             }
-            catch (System.Net.Sockets.SocketException ex)
+            catch (SocketException ex)
             {
                 this._isThreading = false;
 
-                if ((this._Socket != null))
+                if (this._Socket != null)
                 {
-                    if ((this._Socket.Connected))
+                    if (this._Socket.Connected)
                     {
                         byte[] aPacket = MakePacket(SPLogoutBody(), TN_CMD_APP_LOGOUT);
-                        _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
-                        this._Socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                        _Socket.Send(aPacket, aPacket.Length, SocketFlags.None);
+                        this._Socket.Shutdown(SocketShutdown.Both);
                     }
                     this._Socket.Blocking = false;
                     this._Socket.Close();
@@ -274,13 +276,13 @@ namespace DrariVik.EldaVel
             {
                 this._isThreading = false;
 
-                if ((this._Socket != null))
+                if (this._Socket != null)
                 {
-                    if ((this._Socket.Connected))
+                    if (this._Socket.Connected)
                     {
                         byte[] aPacket = MakePacket(SPLogoutBody(), TN_CMD_APP_LOGOUT);
-                        _Socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
-                        this._Socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                        _Socket.Send(aPacket, aPacket.Length, SocketFlags.None);
+                        this._Socket.Shutdown(SocketShutdown.Both);
                     }
                     this._Socket.Blocking = false;
                     this._Socket.Close();
@@ -307,28 +309,28 @@ namespace DrariVik.EldaVel
             // as "000049".
             byte[] aPacket = new byte[20 + body.Length];
             
-            byte[] tnp = System.Text.Encoding.Default.GetBytes("TNP");
+            byte[] tnp = Encoding.Default.GetBytes("TNP");
             for (int i = 0; i < tnp.Length; i++)
             {
                 aPacket.SetValue(tnp[i], i);
             }
 
             
-            byte[] cmd = System.Text.Encoding.Default.GetBytes(command);
+            byte[] cmd = Encoding.Default.GetBytes(command);
             for (int i = 0; i < cmd.Length; i++)
             {
                 aPacket.SetValue(cmd[i], 4 + i);
             }
 
             
-            byte[] seq = System.Text.Encoding.Default.GetBytes("000");
+            byte[] seq = Encoding.Default.GetBytes("000");
             for (int i = 0; i < seq.Length; i++)
             {
                 aPacket.SetValue(seq[i], 9 + i);
             }
 
             // The size field counts the 20-byte header plus the body, zero-padded to six digits.
-            byte[] size = System.Text.Encoding.Default.GetBytes((20 + body.Length).ToString("000000"));
+            byte[] size = Encoding.Default.GetBytes((20 + body.Length).ToString("000000"));
             for (int i = 0; i < size.Length; i++)
             {
                 aPacket.SetValue(size[i], 13 + i);
@@ -353,13 +355,13 @@ namespace DrariVik.EldaVel
             // catch then reports it.
             byte[] body = new byte[29];
             
-            byte[] idbytes = System.Text.Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorID);
+            byte[] idbytes = Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorID);
             for (int i = 0; i < idbytes.Length; i++)
             {
                 body.SetValue(idbytes[i], 0 + i);
             }
 
-            byte[] pwbytes = System.Text.Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorPW);
+            byte[] pwbytes = Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorPW);
             for (int i = 0; i < pwbytes.Length; i++)
             {
                 body.SetValue(pwbytes[i], 17 + i);
@@ -378,7 +380,7 @@ namespace DrariVik.EldaVel
             // login body.
             byte[] body = new byte[17];
 
-            byte[] idbytes = System.Text.Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorID);
+            byte[] idbytes = Encoding.Default.GetBytes(PlainCIDGlobalArgs.CounselorID);
             for (int i = 0; i < idbytes.Length; i++)
             {
                 body.SetValue(idbytes[i], 0 + i);
@@ -398,7 +400,7 @@ namespace DrariVik.EldaVel
             // throws from SetValue.
             byte[] body = new byte[22];
 
-            byte[] numbers = System.Text.Encoding.Default.GetBytes(phoneNumber);
+            byte[] numbers = Encoding.Default.GetBytes(phoneNumber);
             for (int i = 0; i < numbers.Length; i++)
             {
                 body.SetValue(numbers[i], 0 + i);
@@ -412,16 +414,16 @@ namespace DrariVik.EldaVel
         {
             // The call is refused unless the receive loop is running on a live socket. The socket
             // is read once, since the receive thread may close and clear the field meanwhile.
-            System.Net.Sockets.Socket socket = this._Socket;
+            Socket socket = this._Socket;
             if (socket == null) return false;
             if (_isThreading == false) return false;
 
             byte[] aPacket = MakePacket(SPClickToDialBody(phoneNumber), TN_CMD_APP_MAKECALL);
             try
             {
-                socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
+                socket.Send(aPacket, aPacket.Length, SocketFlags.None);
             }
-            catch (System.Net.Sockets.SocketException)
+            catch (SocketException)
             {
                 return false;
             }
@@ -444,7 +446,7 @@ namespace DrariVik.EldaVel
                     if (_TCPPort != -1)
                     {
                         this._isThreading = true;
-                        this._TCPReceive = new System.Threading.Thread(new System.Threading.ThreadStart(TCPReceive));
+                        this._TCPReceive = new Thread(new ThreadStart(TCPReceive));
                         this._TCPReceive.Start();
                     }
                 }
@@ -457,7 +459,7 @@ namespace DrariVik.EldaVel
                     // Dispose set this flag to false, so it must be turned back on or the new loop
                     // would exit at once.
                     this._isThreading = true;
-                    this._TCPReceive = new System.Threading.Thread(new System.Threading.ThreadStart(TCPReceive));
+                    this._TCPReceive = new Thread(new ThreadStart(TCPReceive));
                     this._TCPReceive.Start();
                 }
             }
@@ -473,21 +475,21 @@ namespace DrariVik.EldaVel
 
                 // Taken out of the field first, so the receive thread that the close wakes finds
                 // null and leaves the socket alone.
-                System.Net.Sockets.Socket socket = this._Socket;
+                Socket socket = this._Socket;
                 this._Socket = null;
-                if ((socket != null))
+                if (socket != null)
                 {
-                    if ((socket.Connected))
+                    if (socket.Connected)
                     {
                         byte[] aPacket = MakePacket(SPLogoutBody(), TN_CMD_APP_LOGOUT);
-                        socket.Send(aPacket, aPacket.Length, System.Net.Sockets.SocketFlags.None);
-                        socket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+                        socket.Send(aPacket, aPacket.Length, SocketFlags.None);
+                        socket.Shutdown(SocketShutdown.Both);
                     }
                     socket.Blocking = false;
                     socket.Close();
                 }
 
-                if ((this._TCPReceive != null))
+                if (this._TCPReceive != null)
                 {
                     // Abort raises ThreadAbortException in TCPReceive, whose handler runs its own
                     // cleanup on _Socket.
@@ -641,17 +643,17 @@ namespace DrariVik.EldaVel
                 Array.Copy(packet, 20 + lenid.Length + devicestatus.Length, payload, 0, payload.Length);
                 Array.Copy(packet, 20 + lenid.Length + devicestatus.Length + payload.Length, payload2, 0, payload2.Length);
 
-                _PacketType = System.Text.Encoding.Default.GetString(stx).Trim(new char[] { '\t', '\r', '\n', '\0' });
-                _PacketKind = System.Text.Encoding.Default.GetString(event_id).Trim(new char[] { '\t', '\r', '\n', '\0' });
-                _PacketSeq = Int32.Parse(System.Text.Encoding.Default.GetString(seq).Trim(new char[] { '\t', '\r', '\n', '\0' }));
-                _PacketSize = Int32.Parse(System.Text.Encoding.Default.GetString(payload_size).Trim(new char[] { '\t', '\r', '\n', '\0' }));
+                _PacketType = Encoding.Default.GetString(stx).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                _PacketKind = Encoding.Default.GetString(event_id).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                _PacketSeq = Int32.Parse(Encoding.Default.GetString(seq).Trim(new char[] { '\t', '\r', '\n', '\0' }));
+                _PacketSize = Int32.Parse(Encoding.Default.GetString(payload_size).Trim(new char[] { '\t', '\r', '\n', '\0' }));
 
-                _LineNo = System.Text.Encoding.Default.GetString(lenid).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                _LineNo = Encoding.Default.GetString(lenid).Trim(new char[] { '\t', '\r', '\n', '\0' });
                 // Only the third status byte is checked, and a raw value of 1 counts as success.
                 // Any other value, including the ASCII digit '1', counts as failure.
-                _PacketResult = (devicestatus[2] == 1) ? true : false;
+                _PacketResult = devicestatus[2] == 1;
 
-                string p1 = System.Text.Encoding.Default.GetString(payload).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                string p1 = Encoding.Default.GetString(payload).Trim(new char[] { '\t', '\r', '\n', '\0' });
 
                 if (!string.IsNullOrEmpty(p1))
                 {
@@ -666,7 +668,7 @@ namespace DrariVik.EldaVel
                     }
                 }
 
-                string p2 = System.Text.Encoding.Default.GetString(payload2).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                string p2 = Encoding.Default.GetString(payload2).Trim(new char[] { '\t', '\r', '\n', '\0' });
 
                 if (!string.IsNullOrEmpty(p2))
                 {

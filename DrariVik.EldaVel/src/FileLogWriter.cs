@@ -105,21 +105,19 @@ namespace DrariVik.EldaVel
             switch (_dateTimeFolderType)
             {
                 case DateTimeFolderTypeEnum.EveryDay:
-                    DateTime dtEveryday = System.DateTime.Now;
-                    strDateFolder = dtEveryday.ToString("yyyyMMdd");
+                    strDateFolder = DateTime.Now.ToString("yyyyMMdd");
                     break;
                 case DateTimeFolderTypeEnum.EveryMonth:
-                    DateTime dtEveryMonth = System.DateTime.Now;
-                    strDateFolder = dtEveryMonth.ToString("yyyyMM");
+                    strDateFolder = DateTime.Now.ToString("yyyyMM");
                     break;
                 case DateTimeFolderTypeEnum.EveryYear:
-                    strDateFolder = System.DateTime.Now.ToString("yyyy");
+                    strDateFolder = DateTime.Now.ToString("yyyy");
                     break;
                 default:
                     strDateFolder = "";
                     break;
             }
-            DirectoryInfo subFolder = new System.IO.DirectoryInfo(ParentDirectory + @"\"
+            DirectoryInfo subFolder = new DirectoryInfo(ParentDirectory + @"\"
                 + strDateFolder);
             if (!subFolder.Exists)
                 subFolder.Create();
@@ -142,14 +140,14 @@ namespace DrariVik.EldaVel
             FileName = GetFixedFileName(FileName);
 
             //2. 날짜별 폴더 생성 여부를 체크 하여 폴더 생성 
-            DirectoryInfo subFolder = new System.IO.DirectoryInfo(@"" + _defaultFolder + @"\" + _childFolder);
+            DirectoryInfo subFolder = new DirectoryInfo(_defaultFolder + @"\" + _childFolder);
             if (_createDateTimeFolder)
             {
                 subFolder = MakeDateTimeFolder(subFolder);
             }
 
             //3.자식폴더 하위에 파일을 생성하여 로그파일에 메시지 추가 
-            FileInfo logFile = new System.IO.FileInfo(subFolder.FullName + @"\"
+            FileInfo logFile = new FileInfo(subFolder.FullName + @"\"
                                                         + FileName + "_"
                                                         + GetFixedFileName(DateTime.Now.ToShortDateString())
                                                         + ".txt");

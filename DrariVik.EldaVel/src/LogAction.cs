@@ -28,7 +28,7 @@ namespace DrariVik.EldaVel
             _logWriter.CreateDateTimeFolder = false;
             // Logs go into a folder per month, for example "202401" for January 2024, built from
             // the local time at write.
-            _logWriter.ChildFolder = System.DateTime.Now.ToString("yyyyMM");
+            _logWriter.ChildFolder = DateTime.Now.ToString("yyyyMM");
 
             logText = _Message;   
 
@@ -44,7 +44,7 @@ namespace DrariVik.EldaVel
             string logText = string.Empty;
 
             _logWriter.CreateDateTimeFolder = false;
-            _logWriter.ChildFolder = System.DateTime.Now.ToString("yyyyMM");
+            _logWriter.ChildFolder = DateTime.Now.ToString("yyyyMM");
 
             // The message and error are joined with "/", for example "connect failed/timeout".
             logText = _Message + "/" + _Error;

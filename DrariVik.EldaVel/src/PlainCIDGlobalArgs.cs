@@ -1,7 +1,5 @@
 using System;
 
-using DrariVik.EldaVel;
-
 namespace DrariVik.EldaVel
 {
     public class PlainCIDGlobalArgs

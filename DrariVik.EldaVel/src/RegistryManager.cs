@@ -46,27 +46,27 @@ namespace DrariVik.EldaVel
                 // text, including an empty or missing value, maps to NONE.
                 if (sValue.Equals(CTIServerType.DrariVik_UDP.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.DrariVik_UDP;
+                    type = CTIServerType.DrariVik_UDP;
                 }
                 else if (sValue.Equals(CTIServerType.DrariVik_TCP.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.DrariVik_TCP;
+                    type = CTIServerType.DrariVik_TCP;
                 }
                 else if (sValue.Equals(CTIServerType.PlainMAN_TCP.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.PlainMAN_TCP;
+                    type = CTIServerType.PlainMAN_TCP;
                 }
                 else if (sValue.Equals(CTIServerType.PlainCID_LAN.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.PlainCID_LAN;
+                    type = CTIServerType.PlainCID_LAN;
                 }
                 else if (sValue.Equals(CTIServerType.SK070CID.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.SK070CID;
+                    type = CTIServerType.SK070CID;
                 }
                 else if (sValue.Equals(CTIServerType.TeniaSP_TCP.ToString()))
                 {
-                    type = DrariVik.EldaVel.CTIServerType.TeniaSP_TCP;
+                    type = CTIServerType.TeniaSP_TCP;
                 }
 
                 return type;
@@ -90,7 +90,7 @@ namespace DrariVik.EldaVel
         public static string[] CTIServerPort
         {
             // May return null; callers must check before indexing.
-            get { string[] sArr = GetArrRegistry("CTIServerPort", ""); return sArr; }
+            get { return GetArrRegistry("CTIServerPort", ""); }
             set { SetArrRegistry("CTIServerPort", value); }
         }
 

@@ -83,7 +83,7 @@ namespace Weltetec.Remoting.Object
                 // Millisecond timestamp that ties the start, per-client and error log lines of one
                 // broadcast together, e.g. 20240101093005123.
                 string messageID = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-                SafeInvokeServerMessageSend(new ServerMessage(string.Format("원격 메세지({0}) 전송 시작", messageID), string.Format("등록된 클라이언트 수 : {0}명, {1}", clients.GetInvocationList().Length.ToString(), Message.ToString())));
+                SafeInvokeServerMessageSend(new ServerMessage(string.Format("원격 메세지({0}) 전송 시작", messageID), string.Format("등록된 클라이언트 수 : {0}명, {1}", clients.GetInvocationList().Length, Message.ToString())));
                 
                 MessageArrivedHandler mh = null;
                 AsyncMessageSendHandler ams = null;

@@ -49,7 +49,7 @@ namespace Weltetec.Remoting.Object
         {
             _clientState = clientState;            
             // Throws when message is null.
-            _message = message.Replace("\r", "").Replace("\n", ""); ;
+            _message = message.Replace("\r", "").Replace("\n", "");
         }
         #endregion
 

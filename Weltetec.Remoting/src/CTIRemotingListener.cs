@@ -299,8 +299,8 @@ namespace Weltetec.Remoting
             try
             {
                 IClientChannelSinkProvider sink_client = new BinaryClientFormatterSinkProvider();
-                IServerChannelSinkProvider sink_server = new BinaryServerFormatterSinkProvider();
-                (sink_server as BinaryServerFormatterSinkProvider).TypeFilterLevel = TypeFilterLevel.Full;
+                BinaryServerFormatterSinkProvider sink_server = new BinaryServerFormatterSinkProvider();
+                sink_server.TypeFilterLevel = TypeFilterLevel.Full;
                 IDictionary dicServer = new Hashtable();
                 dicServer["port"] = 0;
                 dicServer["name"] = ChannelName;

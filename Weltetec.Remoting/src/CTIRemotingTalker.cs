@@ -205,7 +205,7 @@ namespace Weltetec.Remoting
             {
                 try
                 {
-                    ((IDisposable)_remoteServer).Dispose();
+                    _remoteServer.Dispose();
                 }
                 catch (Exception) { }
                 _remoteServer = null;
