@@ -131,9 +131,9 @@ namespace DrariVik.EldaVel
         {
             _buffer += sMessage.Replace("\r\n", "").Replace("\n", "");
 
-            Regex messageToStop = new Regex("(?<=\u0002)[^\\\u0002]+(?=\u0003)");
+            Regex framedMessage = new Regex("(?<=\u0002)[^\\\u0002]+(?=\u0003)");
 
-            MatchCollection messageCol = messageToStop.Matches(_buffer);
+            MatchCollection messageCol = framedMessage.Matches(_buffer);
             foreach (Match m in messageCol)
             {
                 MatchEval(m.Value);
@@ -153,15 +153,15 @@ namespace DrariVik.EldaVel
 
         private void MatchEval(string source)
         {
-            Regex messageToStopPort = new Regex("(?<=P{)[0-9]*(?=})");
-            Regex messageToStopCallerID = new Regex("(?<=C{)[0-9]*(?=})");
+            Regex deviceIDField = new Regex("(?<=P{)[0-9]*(?=})");
+            Regex callerIDField = new Regex("(?<=C{)[0-9]*(?=})");
 
-            if (messageToStopPort.IsMatch(source) && messageToStopCallerID.IsMatch(source))
+            if (deviceIDField.IsMatch(source) && callerIDField.IsMatch(source))
             {
-                Match m = messageToStopPort.Match(source);
-                Match m2 = messageToStopCallerID.Match(source);
+                Match deviceID = deviceIDField.Match(source);
+                Match callerID = callerIDField.Match(source);
 
-                CallerIDPublish(this, new CallerIDArgs(m.Value, m2.Value));
+                CallerIDPublish(this, new CallerIDArgs(deviceID.Value, callerID.Value));
             }
         }
         

@@ -164,7 +164,7 @@ namespace DrariVik.EldaVel
                         {
                             if (MyPacket.PacketKind.Equals(TN_EVT_APP_SCREENPOPUP))
                             {
-                                string caid = string.Empty;
+                                string callID = string.Empty;
                                 string sysno = "0";
                                 string portno = "00";
                                 // The system number is the second character of LineNo and the port
@@ -182,18 +182,18 @@ namespace DrariVik.EldaVel
                                     // With no ConnectionID from the server, a call id is made from
                                     // a 17-digit timestamp (yyyyMMddHHmmssfff) followed by sysno
                                     // and portno, 20 characters in all.
-                                    caid = DateTime.Now.ToString("yyyyMMddHHmmssfff") + sysno + portno;
+                                    callID = DateTime.Now.ToString("yyyyMMddHHmmssfff") + sysno + portno;
                                 }
                                 else
                                 {
-                                    caid = MyPacket.ConnectionID;
+                                    callID = MyPacket.ConnectionID;
                                 }
 
                                 json = "{\"SystemName\" : " + "\"" + "TeniaSP" + "\"" + "," +
                                     "\"CompanyID\" : " + "\"" + PlainCIDGlobalArgs.CompanyID + "\"" + "," +
                                     "\"MessageType\" : " + "\"" + "IN" + "\"" + "," +
                                     "\"BoundType\" : " + "\"" + "INBOUND" + "\"" + "," +
-                                    "\"CallID\" : " + "\"" + caid + "\"" + "," +
+                                    "\"CallID\" : " + "\"" + callID + "\"" + "," +
                                     "\"SystemNo\" : " + "\"" + sysno + "\"" + "," +
                                     "\"PortNo\" : " + "\"" + portno + "\"" + "," +
                                     "\"CallerID\" : " + "\"" + MyPacket.CallerID + "\"" + "," +
@@ -621,7 +621,7 @@ namespace DrariVik.EldaVel
                 byte[] event_id = new byte[5];
                 byte[] seq = new byte[4];
                 byte[] payload_size = new byte[7];
-                byte[] lenid = new byte[6];
+                byte[] lineNo = new byte[6];
                 byte[] devicestatus = new byte[6];
                 byte[] payload = new byte[257];
                 byte[] payload2 = new byte[257];
@@ -638,17 +638,17 @@ namespace DrariVik.EldaVel
                 // The body layout is a 6-byte line number at 20, a 6-byte device status at 26, a
                 // 257-byte payload at 32 and a second 257-byte payload at 289. This needs 546
                 // bytes, which fits in the 1024-byte receive buffer.
-                Array.Copy(packet, 20, lenid, 0, lenid.Length);
-                Array.Copy(packet, 20 + lenid.Length, devicestatus, 0, devicestatus.Length);
-                Array.Copy(packet, 20 + lenid.Length + devicestatus.Length, payload, 0, payload.Length);
-                Array.Copy(packet, 20 + lenid.Length + devicestatus.Length + payload.Length, payload2, 0, payload2.Length);
+                Array.Copy(packet, 20, lineNo, 0, lineNo.Length);
+                Array.Copy(packet, 20 + lineNo.Length, devicestatus, 0, devicestatus.Length);
+                Array.Copy(packet, 20 + lineNo.Length + devicestatus.Length, payload, 0, payload.Length);
+                Array.Copy(packet, 20 + lineNo.Length + devicestatus.Length + payload.Length, payload2, 0, payload2.Length);
 
                 _PacketType = Encoding.Default.GetString(stx).Trim(new char[] { '\t', '\r', '\n', '\0' });
                 _PacketKind = Encoding.Default.GetString(event_id).Trim(new char[] { '\t', '\r', '\n', '\0' });
                 _PacketSeq = Int32.Parse(Encoding.Default.GetString(seq).Trim(new char[] { '\t', '\r', '\n', '\0' }));
                 _PacketSize = Int32.Parse(Encoding.Default.GetString(payload_size).Trim(new char[] { '\t', '\r', '\n', '\0' }));
 
-                _LineNo = Encoding.Default.GetString(lenid).Trim(new char[] { '\t', '\r', '\n', '\0' });
+                _LineNo = Encoding.Default.GetString(lineNo).Trim(new char[] { '\t', '\r', '\n', '\0' });
                 // Only the third status byte is checked, and a raw value of 1 counts as success.
                 // Any other value, including the ASCII digit '1', counts as failure.
                 _PacketResult = devicestatus[2] == 1;
